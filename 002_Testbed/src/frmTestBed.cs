@@ -661,9 +661,9 @@ namespace Testbed
             }
 
             // set various RTBs to our default font
-            rtbError.Font = new System.Drawing.Font(_PFC.Families[0], 10);
-            rtbGenSrc.Font = new System.Drawing.Font(_PFC.Families[0], 10);
-            rtbUserSrc.Font = new System.Drawing.Font(_PFC.Families[0], 10);
+            rtbError.Font = new System.Drawing.Font(_PFC.Families[0].Name, 10);
+            rtbGenSrc.Font = new System.Drawing.Font(_PFC.Families[0].Name, 10);
+            rtbUserSrc.Font = new System.Drawing.Font(_PFC.Families[0].Name, 10);
 
             // set the custom tab stops for proper code formatting
             // calculate character size and tab stop spacings

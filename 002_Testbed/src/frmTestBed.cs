@@ -532,9 +532,6 @@ namespace Testbed
             // 
             // mnuReal
             // 
-            this.mnuReal.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.mnuRealBuild,
-            this.mnuRealRun});
             this.mnuReal.Location = new System.Drawing.Point(0, 0);
             this.mnuReal.Name = "mnuReal";
             this.mnuReal.Size = new System.Drawing.Size(603, 24);
@@ -557,6 +554,9 @@ namespace Testbed
             this.mnuRealRun.Size = new System.Drawing.Size(38, 20);
             this.mnuRealRun.Text = "Run";
             this.mnuRealRun.Click += new System.EventHandler(this.mnuRealRun_Click);
+            this.mnuReal.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.mnuRealBuild,
+            this.mnuRealRun});
             // 
             // ofdOpen
             // 

@@ -81,8 +81,8 @@ namespace DynComp {
 		#region Public Methods
 		public void CompileSource() {
 			CompilerParameters CP = SetCompilerParms();
-			CodeDomProvider CDP = CodeDomProvider.CreateProvider(_ProviderLanguage);
-			// If no provider is returned for the language, C# is used, matching the fallback in
+			CodeDomProvider CDP = CodeDomProvider.IsDefinedLanguage(_ProviderLanguage) ? CodeDomProvider.CreateProvider(_ProviderLanguage) : null;
+			// If no provider is defined for the language, C# is used, matching the fallback in
 			// PrepSource.
 			if (CDP == null) {
 				CDP = CodeDomProvider.CreateProvider("C#");
@@ -126,9 +126,8 @@ namespace DynComp {
 		}
 		public bool StoreCopy(string Destination) {
 			bool Result = false;
-			// File.Copy does not overwrite, so an existing Destination throws instead of returning
-			// false.
-			File.Copy(_OutAssm, Destination);
+			// An existing Destination is overwritten.
+			File.Copy(_OutAssm, Destination, true);
 			if (File.Exists(Destination)) Result = true;
 			return Result;
 		}
@@ -378,7 +377,7 @@ namespace DynComp {
 			CTD1.Members.Add(CMM2);
 
 			_CCU.Namespaces.Add(CNS);
-			CodeDomProvider CDP = CodeDomProvider.CreateProvider(_ProviderLanguage);
+			CodeDomProvider CDP = CodeDomProvider.IsDefinedLanguage(_ProviderLanguage) ? CodeDomProvider.CreateProvider(_ProviderLanguage) : null;
 			if (CDP == null) {
 				CDP = CodeDomProvider.CreateProvider("C#");
 			}

@@ -6,7 +6,7 @@ using Xunit;
 public class DynCompTests
 {
     // UserCode.exe is compiled next to DynComp.dll.
-    static readonly string UserCodeExe = Path.Combine(Path.GetDirectoryName(typeof(DynComp.DynComp).Assembly.Location), "UserCode.exe");
+    internal static readonly string UserCodeExe = Path.Combine(Path.GetDirectoryName(typeof(DynComp.DynComp).Assembly.Location), "UserCode.exe");
 
     internal static string TempFile(string name)
     {

@@ -262,7 +262,7 @@ public class FormTests
             form.Show();
             SaveThrough(form, "mnuFileSaveGenAssm", menu);
             SaveThrough(form, "cmnuErrorsSaveAssembly", context);
-            byte[] compiled = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(typeof(DynComp.DynComp).Assembly.Location), "UserCode.exe"));
+            byte[] compiled = File.ReadAllBytes(DynCompTests.UserCodeExe);
             Assert.Equal(compiled, File.ReadAllBytes(menu));
             Assert.Equal(compiled, File.ReadAllBytes(context));
         }

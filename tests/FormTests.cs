@@ -68,6 +68,14 @@ public class FormTests
         Click(form, item);
     }
 
+    // A key press as the form handles it before the focused control, where the shortcuts live.
+    static bool Press(frmTestBed form, Control focused, Keys keys)
+    {
+        var msg = Message.Create(focused.Handle, 0x100, IntPtr.Zero, IntPtr.Zero);
+        MethodInfo processCmdKey = typeof(Form).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic);
+        return (bool)processCmdKey.Invoke(form, new object[] { msg, keys });
+    }
+
     static DragEventArgs Drag(RTBExt target, string handler, string format, object data)
     {
         var args = new DragEventArgs(new DataObject(format, data), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
@@ -152,13 +160,22 @@ public class FormTests
             var rtbUserSrc = Box(form, "rtbUserSrc");
             rtbUserSrc.Text = "System.IO.File.WriteAllText(@\"" + output + "\", \"keys\");";
             rtbUserSrc.Focus();
-            MethodInfo processCmdKey = typeof(Form).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic);
-            var msg = Message.Create(rtbUserSrc.Handle, 0x100, IntPtr.Zero, IntPtr.Zero);
 
-            Assert.True((bool)processCmdKey.Invoke(form, new object[] { msg, Keys.F5 }));
+            Assert.True(Press(form, rtbUserSrc, Keys.F5));
             Assert.Equal("*** No errors detected.", Box(form, "rtbError").Text.Trim());
-            Assert.True((bool)processCmdKey.Invoke(form, new object[] { msg, Keys.Shift | Keys.F5 }));
+            Assert.True(Press(form, rtbUserSrc, Keys.Shift | Keys.F5));
             Assert.Equal("keys", File.ReadAllText(output));
+        }
+    }
+
+    [Fact]
+    public void ShiftF5DoesNotRunAfterAFailedBuild()
+    {
+        using (var form = Built("int x = \"one\";"))
+        {
+            form.Show();
+            Assert.True(Press(form, Box(form, "rtbUserSrc"), Keys.Shift | Keys.F5));
+            Assert.False(File.Exists(DynCompTests.UserCodeExe));
         }
     }
 
@@ -322,15 +339,17 @@ public class FormTests
     public void AltF4QuitsTheProgram()
     {
         var form = NewForm();
+        bool handled = false;
         var timer = new Timer { Interval = 100 };
         timer.Tick += delegate
         {
             timer.Dispose();
-            var msg = Message.Create(form.Handle, 0x104, IntPtr.Zero, IntPtr.Zero);
-            typeof(Form).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { msg, Keys.Alt | Keys.F4 });
+            handled = Press(form, form, Keys.Alt | Keys.F4);
+            if (!handled) form.Close();
         };
         timer.Start();
         Application.Run(form);
+        Assert.True(handled);
         Assert.True(form.IsDisposed);
     }
 }

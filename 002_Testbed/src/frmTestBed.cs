@@ -896,7 +896,8 @@ namespace Testbed
 
         /// <summary>
         /// The hidden menu strip exists only to carry the F5 and Shift+F5 shortcuts, which a
-        /// ToolStrip button cannot hold. Its handlers forward to the toolbar handlers.
+        /// ToolStrip button cannot hold. Its handlers forward to the toolbar handlers, Run only
+        /// while the toolbar's Run is enabled.
         /// </summary>
         private void mnuRealBuild_Click(object sender, EventArgs e)
         {
@@ -905,7 +906,7 @@ namespace Testbed
 
         private void mnuRealRun_Click(object sender, EventArgs e)
         {
-            mnuRun_Click(sender, e);
+            if (mnuRun.Enabled) mnuRun_Click(sender, e);
         }
 
         private void SaveAssembly_Click(object sender, EventArgs e)

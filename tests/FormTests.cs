@@ -125,6 +125,29 @@ public class FormTests
         }
     }
 
+    static Color ColorOf(RTBExt box, string text)
+    {
+        box.Select(box.Text.IndexOf(text), text.Length);
+        return box.SelectionColor;
+    }
+
+    [Fact]
+    public void BuildColoursTheErrorsFromTheFirstBuild()
+    {
+        using (var form = NewForm())
+        {
+            form.Show();
+            var rtbError = Box(form, "rtbError");
+            Box(form, "rtbUserSrc").Text = "int x = 6 * 7\nConsole.WriteLine(x);";
+            Click(form, "mnuBuild");
+            Assert.Equal(Color.Tomato.ToArgb(), ColorOf(rtbError, "000").ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), ColorOf(rtbError, "[CS1525]").ToArgb());
+            Box(form, "rtbUserSrc").Text = "Console.WriteLine(6 * 7);";
+            Click(form, "mnuBuild");
+            Assert.Equal(Color.Green.ToArgb(), ColorOf(rtbError, "*** No errors detected.").ToArgb());
+        }
+    }
+
     [Fact]
     public void AnEditDisablesRunAndBlankTextDisablesBuild()
     {

@@ -22,13 +22,16 @@ namespace Testbed
 
         public void Write(String Msg, Color ForeColor, Color BackColor)
         {
-            // Moving the caret to the end with no selection makes the colours set next apply only
-            // to the inserted text, so every message is appended after existing content regardless
-            // of where the user clicked.
-            this.SelectionStart = this.TextLength;
+            // The message is appended at the end regardless of where the user clicked, and the
+            // colours are set on the inserted text itself, because not every RichTextBox keeps
+            // colours set on an empty selection for the next insert. The caret ends at the end.
+            int start = this.TextLength;
+            this.SelectionStart = start;
+            this.SelectedText = Msg;
+            this.Select(start, Msg.Length);
             this.SelectionColor = ForeColor;
             this.SelectionBackColor = BackColor;
-            this.SelectedText = Msg;
+            this.Select(this.TextLength, 0);
             this.Invalidate();
         }
 

@@ -877,13 +877,14 @@ namespace Testbed
 
         /// <summary>
         /// The toolbar is disabled while compiling so a second Build or Run cannot start before
-        /// this one finishes. The Errors tab is then shown whether or not the compile failed.
+        /// this one finishes. The Errors tab is shown whether or not the compile fails, before
+        /// it is written, so the colours written to it are kept.
         /// </summary>
         private void mnuBuild_Click(object sender, EventArgs e)
         {
             this.mnuMain.Enabled = false;
-            ProcessCompile();
             tcTabs.SelectTab(tpErr);
+            ProcessCompile();
             this.mnuMain.Enabled = true;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 public class DynCompTests
@@ -17,8 +18,8 @@ public class DynCompTests
         return path;
     }
 
-    // Each DynComp's finalizer deletes the one UserCode.exe that all instances share; the tests
-    // keep it from running, so that a spent instance cannot delete the exe another test has built.
+    // The finalizer of the DynComp that compiled last deletes the one UserCode.exe that all
+    // instances share; the tests keep it from running while another test builds and uses the exe.
     internal static DynComp.DynComp Kept(DynComp.DynComp dc)
     {
         GC.SuppressFinalize(dc);
@@ -109,6 +110,24 @@ public class DynCompTests
         Assert.Equal(File.ReadAllBytes(UserCodeExe), File.ReadAllBytes(copy));
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    static void Abandon()
+    {
+        new DynComp.DynComp();
+    }
+
+    [Fact]
+    public void AnUnusedInstanceLeavesTheExeOfTheOneThatCompiled()
+    {
+        string copy = TempFile("kept.exe");
+        var dc = Kept(new DynComp.DynComp("int x = 1;", "C#"));
+        Abandon();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+
+        Assert.True(dc.StoreCopy(copy));
+    }
+
     [Fact]
     public void CompilesAndRunsVBStatements()
     {
@@ -123,6 +142,10 @@ public class DynCompTests
         Assert.Contains("Imports System.IO", dc.GeneratedSource);
         dc.RunCode();
         Assert.Equal("vb 42", File.ReadAllText(output));
+
+        // Lines ending in "\r\n", as a file from Windows gives them, lose their ';' too.
+        dc.CompileSource("Dim answer As Integer = 6 * 7;\r\nConsole.WriteLine(answer);", "VB");
+        Assert.Empty(dc.Results.Errors);
     }
 
     [Fact]

@@ -233,8 +233,12 @@ public class FormTests
             Assert.Equal("", Box(form, "rtbGenSrc").Text);
             Assert.Equal("", Box(form, "rtbError").Text);
 
-            Answer(form, "ofdOpen", cs);
-            Click(form, "mnuFileOpenSrc");
+            // A file that another program holds open for reading opens all the same.
+            using (new FileStream(cs, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Answer(form, "ofdOpen", cs);
+                Click(form, "mnuFileOpenSrc");
+            }
             Assert.Equal("C#", lang.SelectedItem);
             Assert.Equal("int a = 1;", Box(form, "rtbUserSrc").Text);
         }
@@ -346,7 +350,10 @@ public class FormTests
             var user = Box(form, "rtbUserSrc");
             user.Text = "[]";
             user.Select(1, 0);
-            Drag(user, "OnDragDrop", DataFormats.FileDrop, new[] { file });
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Drag(user, "OnDragDrop", DataFormats.FileDrop, new[] { file });
+            }
             Assert.Equal("[from file]", user.Text);
             user.Select(0, 0);
             Drag(user, "OnDragDrop", DataFormats.Text, "text ");

@@ -13,12 +13,14 @@ namespace DynComp {
 		private System.Reflection.Assembly _Assembly = null;
 		private static string _Location = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 		/// <summary>
-		/// These paths are static, so every instance compiles to, runs, copies and deletes the same
-		/// UserCode.exe next to this assembly.
+		/// These paths are static, so every instance compiles to, runs and copies the same
+		/// UserCode.exe next to this assembly. Only the instance that compiled last deletes it.
 		/// </summary>
 		private static string _OutAssm = string.Format("{0}\\{1}.exe", _Location, _UserMethod);
 		private static string _OutAssmPDB = string.Format("{0}\\{1}.pdb", _Location, _UserMethod);
 		private CodeCompileUnit _CCU = null;
+		private static int _Compiles = 0;
+		private int _Compile = 0;
 		private const string _Namespace = "OpGenGo";
 		private const string _Classname = "OpGenCompGo";
 		private const string _UserMethod = "UserCode";
@@ -40,12 +42,13 @@ namespace DynComp {
 		}
 		/// <summary>
 		/// The pause gives a console window launched by RunCode time to release the exe before the
-		/// shared files are deleted.
+		/// shared files are deleted. They are deleted only if no other instance has compiled since
+		/// this one, as an unused or older instance would delete another instance's exe.
 		/// </summary>
 		~DynComp() {
 			//Delayed cleanup, in case things are still running
 			Thread.Sleep(2000);
-			CleanTemps();
+			if (_Compile == _Compiles) CleanTemps();
 		}
 		#endregion
 
@@ -90,6 +93,7 @@ namespace DynComp {
 			// _CCU is built only through the Source setter, so Source must be set before this is
 			// called.
 			_Results = CDP.CompileAssemblyFromDom(CP, _CCU);
+			_Compile = Interlocked.Increment(ref _Compiles);
 			if (_Results.Errors.HasErrors) {
 				// On a failed compile, Compiled is null. The diagnostics are left in Results.
 				_Assembly = null;
@@ -123,6 +127,7 @@ namespace DynComp {
 			// This blocks the caller until the console closes, and the generated Main waits for a
 			// key press first.
 			P.WaitForExit();
+			P.Dispose();
 		}
 		public bool StoreCopy(string Destination) {
 			bool Result = false;
@@ -308,7 +313,7 @@ namespace DynComp {
 			//-----------------------------------------------
 			//Add using's to name space
 			//
-			string[] Entries = _Source.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] Entries = _Source.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 			// VB statements take no terminator, so one trailing ';' is stripped from each line
 			// before the lines are sorted into imports and body.
 			if (_ProviderLanguage == "VB") {

@@ -741,14 +741,20 @@ namespace Testbed
             file = thisExe.GetManifestResourceStream("Testbed.Images.Build.ico");
             icon = new Icon(file);
             mnuBuild.Image = icon.ToBitmap();
+            icon.Dispose();
+            file.Close();
 
             file = thisExe.GetManifestResourceStream("Testbed.Images.File.ico");
             icon = new Icon(file);
             mnuFile.Image = icon.ToBitmap();
+            icon.Dispose();
+            file.Close();
 
             file = thisExe.GetManifestResourceStream("Testbed.Images.Execute.ico");
             icon = new Icon(file);
             mnuRun.Image = icon.ToBitmap();
+            icon.Dispose();
+            file.Close();
 
             _DC = new DynComp.DynComp();
             ofdOpen.InitialDirectory = string.Format("{0}\\{1}",
@@ -771,13 +777,15 @@ namespace Testbed
 
                 // Only the first dropped file is read; any others are ignored. The file is read
                 // with the StreamReader's default encoding detection.
-                FileStream fs = new FileStream(strs[0], FileMode.Open);
+                FileStream fs = new FileStream(strs[0], FileMode.Open, FileAccess.Read);
                 StreamReader sr = new StreamReader(fs);
                 string Txt = sr.ReadToEnd();
                 sr.Close();
 
                 // The dropped text goes through the clipboard so that PasteTo inserts it at the
                 // caret like a normal paste. This replaces whatever the user had on the clipboard.
+                // The clipboard takes no empty text, so an empty file inserts nothing.
+                if (Txt.Length == 0) return;
                 Clipboard.SetText(Txt);
                 PasteTo(rtbUserSrc);
                 return;
@@ -1040,7 +1048,7 @@ namespace Testbed
                 }
 
                 // file was found, open it and read the text
-                Stream file = new FileStream(srcname, FileMode.Open);
+                Stream file = new FileStream(srcname, FileMode.Open, FileAccess.Read);
                 StreamReader reader = new StreamReader(file);
                 this.rtbUserSrc.Text = reader.ReadToEnd();
 
@@ -1051,8 +1059,9 @@ namespace Testbed
         private void SaveAssembly()
         {
             // The shared save dialog keeps its Filter and Title between uses. Each save routine
-            // therefore sets its own filter first.
+            // therefore sets its own filter and title first.
             sfdSave.Filter = "Exe files|*.exe";
+            sfdSave.Title = "Save compiled Assembly";
             sfdSave.FilterIndex = 1;
 
             if (sfdSave.ShowDialog(this) == DialogResult.OK)
@@ -1115,6 +1124,7 @@ namespace Testbed
         private void SaveErrorFile()
         {
             sfdSave.Filter = "Error files|*.err";
+            sfdSave.Title = "Save errors to file";
             sfdSave.FilterIndex = 1;
 
             if (sfdSave.ShowDialog(this) == DialogResult.OK)

@@ -152,11 +152,10 @@ namespace DynComp {
 			// Each rebuild of the source deletes the previous exe and pdb. A rebuild that is not
 			// compiled again leaves nothing for RunCode or StoreCopy to use.
 			CleanTemps();
-			CompilerParameters CP = new CompilerParameters();
 			CodeGeneratorOptions CGO = new CodeGeneratorOptions();
 			// A single tab per indent level keeps generated code aligned with the three-tab user
 			// snippets.
-			CGO.IndentString = new string('\t', 1);
+			CGO.IndentString = "\t";
 			StringBuilder SB = new StringBuilder();
 			StringWriter SW = new StringWriter(SB);
 			CDP.GenerateCodeFromCompileUnit(_CCU, SW, CGO);
@@ -321,8 +320,7 @@ namespace DynComp {
 					if (Entries[i].EndsWith(";")) Entries[i] = Entries[i].Substring(0, Entries[i].Length - 1);
 				}
 			}
-			int Start = 0, Stop = 0;
-			Stop = Entries.Length - 1;
+			int Start = 0, Stop = Entries.Length - 1;
 			CodeTypeDeclaration CTD1 = new CodeTypeDeclaration(_Classname);
 			// The user class is public so the generated Main can create it by its name.
 			CTD1.Attributes = (MemberAttributes.Public | MemberAttributes.Assembly | MemberAttributes.Final);

@@ -976,18 +976,16 @@ namespace Testbed
             this.rtbError.Clear();
             this.rtbGenSrc.Clear();
 
-            StringBuilder errtxt = new StringBuilder();
-
             // convert text to string
-            errtxt.Append(this.rtbUserSrc.Text.Trim());
+            string srctxt = this.rtbUserSrc.Text.Trim();
 
-            if (errtxt.Length > 0)
+            if (srctxt.Length > 0)
             {
                 // The language string must be exactly "C#" or "VB", the items added in the
                 // constructor. SelectedItem is never null here, because index 0 is selected at
                 // startup.
                 _DC.ProviderLanguage = mnuLanguage.SelectedItem.ToString();
-                _DC.Source = errtxt.ToString();
+                _DC.Source = srctxt;
                 _DC.CompileSource();
 
                 // The generated source is shown even when compilation fails, so errors can be
